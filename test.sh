@@ -1,7 +1,11 @@
 #!/bin/bash
-# Builds everything and runs the tests against a freshly seeded database.
+# Builds everything, then runs the tests against a freshly seeded database and the stand-ins.
 set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
+dotnet build Backend.sln
 001_DAL/db/setup.sh
-dotnet test Backend.sln
+mono stubs/StandIns/bin/Debug/net48/StandIns.exe &
+trap 'kill $!' EXIT
+until (: </dev/tcp/127.0.0.1/9100) 2>/dev/null; do sleep 0.2; done
+dotnet test Backend.sln --no-build
