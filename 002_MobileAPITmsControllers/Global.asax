@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="MobileAPITms.WebApiApplication" Language="C#" %>
