@@ -894,7 +894,7 @@ namespace MobileAPITms.Controllers
             resultTable.Columns.Add("Result", typeof(string));
             resultTable.Columns.Add("ResponseMessage", typeof(string));
 
-            resultTable.Rows.Add(action, errorCode, action_text);
+            resultTable.Rows.Add(errorCode, action, action_text);
 
             var resultJson = new { Response_Code = resultTable.Rows[0].Table, Data = dt };
             string responseString = JsonConvert.SerializeObject(resultJson).Replace(".0", "");
