@@ -224,8 +224,8 @@ namespace MobileAPITms.Controllers
                                             using (MemoryStream memory = new MemoryStream(image_data))
                                             {
                                                 System.Drawing.Image imgFromMemoryStream = System.Drawing.Image.FromStream(memory);
-                                                string filePath = DirectoryPath + "\\" + year + "\\" + month + "\\" + day;
-                                                string DirectoryTargetFile = filePath + "\\" + txnNo + ".jpg";
+                                                string filePath = Path.Combine(DirectoryPath, year, month, day);
+                                                string DirectoryTargetFile = Path.Combine(filePath, txnNo + ".jpg");
                                                 if (!Directory.Exists(filePath))
                                                 {
                                                     Directory.CreateDirectory(filePath);
@@ -295,10 +295,10 @@ namespace MobileAPITms.Controllers
                                         using (MemoryStream memory = new MemoryStream(image_data))
                                         {
                                             System.Drawing.Image imgFromMemoryStream = System.Drawing.Image.FromStream(memory);
-                                            string filePath = DirectoryPath + "\\" + year + "\\" + month + "\\" + day;
+                                            string filePath = Path.Combine(DirectoryPath, year, month, day);
 
 
-                                            string DirectoryTargetFile = filePath + "\\" + txnNo + ".jpg";
+                                            string DirectoryTargetFile = Path.Combine(filePath, txnNo + ".jpg");
                                             if (!Directory.Exists(filePath))
                                             {
                                                 Directory.CreateDirectory(filePath);
