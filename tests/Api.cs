@@ -2,6 +2,7 @@ using System;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using DAL;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -34,6 +35,12 @@ namespace Tests
         public static string TxnNo(JObject answer)
         {
             return Regex.Match((string)answer["ResponseMessage"], @"TXN_NO: (\d+)").Groups[1].Value;
+        }
+
+        /// <summary>A field of the TXN_DETAIL row that a transaction wrote.</summary>
+        public static string Txn(string field, string txnNo)
+        {
+            return DBCommon.GetSingleRecord(field, "TXN_DETAIL", "WHERE TXN_NO = " + txnNo);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Configuration;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
-using DAL;
 using MobileAPITms.Controllers;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -28,11 +27,6 @@ namespace Tests
             return Api.Post(new MobileAppReqResAPIController().CashAndExempt, request);
         }
 
-        private static string Txn(string field, string txnNo)
-        {
-            return DBCommon.GetSingleRecord(field, "TXN_DETAIL", "WHERE TXN_NO = " + txnNo);
-        }
-
         [Fact]
         public void CashOnlineWritesTransactionAndPhotoThenRefusesSameVrn()
         {
@@ -43,11 +37,11 @@ namespace Tests
 
             Assert.Equal("200", (string)answer["ResponseCode"]);
             string txnNo = Api.TxnNo(answer);
-            Assert.Equal("KA10CA0001", Txn("VEH_REG_NO", txnNo));
-            Assert.Equal("11", Txn("TXN_TYPE_CODE", txnNo));
-            Assert.Equal("101", Txn("TARIFF_CODE", txnNo));
-            Assert.Equal("100", Txn("TARIFF_AMT", txnNo));
-            Assert.Equal("R-KA10CA0001", Txn("RECEIPT_NO", txnNo));
+            Assert.Equal("KA10CA0001", Api.Txn("VEH_REG_NO", txnNo));
+            Assert.Equal("11", Api.Txn("TXN_TYPE_CODE", txnNo));
+            Assert.Equal("101", Api.Txn("TARIFF_CODE", txnNo));
+            Assert.Equal("100", Api.Txn("TARIFF_AMT", txnNo));
+            Assert.Equal("R-KA10CA0001", Api.Txn("RECEIPT_NO", txnNo));
             DateTime now = DateTime.Now;
             Assert.True(File.Exists(Path.Combine(ConfigurationManager.AppSettings["ImagePath"], now.ToString("yyyy"), now.ToString("MMM"), now.ToString("dd"), txnNo + ".jpg")));
 
@@ -59,11 +53,11 @@ namespace Tests
         public void CashFareFollowsJourneyOrGivenTariffCode()
         {
             string returnTxn = Api.TxnNo(CashAndExempt(Request("1", "KA10CA0002", "CASH", "CASH", journey: "RETURN")));
-            Assert.Equal("102", Txn("TARIFF_CODE", returnTxn));
-            Assert.Equal("150", Txn("TARIFF_AMT", returnTxn));
+            Assert.Equal("102", Api.Txn("TARIFF_CODE", returnTxn));
+            Assert.Equal("150", Api.Txn("TARIFF_AMT", returnTxn));
 
             string givenTariffTxn = Api.TxnNo(CashAndExempt(Request("1", "KA10CA0003", "CASH", "CASH", vehicleClass: 2, tariffCode: "202")));
-            Assert.Equal("240", Txn("TARIFF_AMT", givenTariffTxn));
+            Assert.Equal("240", Api.Txn("TARIFF_AMT", givenTariffTxn));
         }
 
         [Fact]
@@ -73,10 +67,10 @@ namespace Tests
 
             Assert.Equal("200", (string)answer["ResponseCode"]);
             string txnNo = Api.TxnNo(answer);
-            Assert.Equal("14", Txn("TXN_TYPE_CODE", txnNo));
-            Assert.Equal("2", Txn("SUBTXN_CODE", txnNo));
-            Assert.Equal("212", Txn("TARIFF_CODE", txnNo));
-            Assert.Equal("160", Txn("EXEMPT_FARE", txnNo));
+            Assert.Equal("14", Api.Txn("TXN_TYPE_CODE", txnNo));
+            Assert.Equal("2", Api.Txn("SUBTXN_CODE", txnNo));
+            Assert.Equal("212", Api.Txn("TARIFF_CODE", txnNo));
+            Assert.Equal("160", Api.Txn("EXEMPT_FARE", txnNo));
         }
 
         [Fact]

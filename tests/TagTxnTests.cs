@@ -30,8 +30,8 @@ namespace Tests
             string txnNo = Api.TxnNo(answer);
             // The mapper lists an old tag (EXCCODE 03) first; the one with EXCCODE 00 is used.
             Assert.Equal("34021FA8202300789004ABCD", Cch("TAG_ID", txnNo));
-            Assert.Equal("KA01AB1234", DBCommon.GetSingleRecord("VEH_REG_NO", "TXN_DETAIL", "WHERE TXN_NO = " + txnNo));
-            Assert.Equal("106", DBCommon.GetSingleRecord("TARIFF_CODE", "TXN_DETAIL", "WHERE TXN_NO = " + txnNo));
+            Assert.Equal("KA01AB1234", Api.Txn("VEH_REG_NO", txnNo));
+            Assert.Equal("106", Api.Txn("TARIFF_CODE", txnNo));
 
             Assert.Equal("205", (string)TagTxn("1", "KA01AB1234")["ResponseCode"]);
         }
@@ -56,8 +56,8 @@ namespace Tests
 
             Assert.Equal("200", (string)answer["ResponseCode"]);
             string txnNo = Api.TxnNo(answer);
-            Assert.Equal("MA3EWDE1S001", DBCommon.GetSingleRecord("VEH_REG_NO", "TXN_DETAIL", "WHERE TXN_NO = " + txnNo));
-            Assert.Equal("2", DBCommon.GetSingleRecord("VEH_CLASS_CODE", "TXN_DETAIL", "WHERE TXN_NO = " + txnNo));
+            Assert.Equal("MA3EWDE1S001", Api.Txn("VEH_REG_NO", txnNo));
+            Assert.Equal("2", Api.Txn("VEH_CLASS_CODE", txnNo));
             Assert.Equal("5", Cch("CCH_VEH_CLASS", txnNo));
             Assert.Equal("8907272", Cch("TAG_GS1_ID", txnNo));
             Assert.Equal("2", Cch("CCH_ID", txnNo));
