@@ -71,6 +71,9 @@ namespace Tests
             Assert.Equal("2", Api.Txn("SUBTXN_CODE", txnNo));
             Assert.Equal("212", Api.Txn("TARIFF_CODE", txnNo));
             Assert.Equal("160", Api.Txn("EXEMPT_FARE", txnNo));
+
+            string givenTariffTxn = Api.TxnNo(CashAndExempt(Request("1", "KA10EX0002", "EXEMPT", "MILITARY", vehicleClass: 2, tariffCode: "212")));
+            Assert.Equal("2", Api.Txn("SUBTXN_CODE", givenTariffTxn));
         }
 
         [Fact]

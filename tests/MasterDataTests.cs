@@ -1,4 +1,5 @@
 using System.Linq;
+using DAL;
 using MobileAPITms.Controllers;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -36,6 +37,22 @@ namespace Tests
             JToken car = MasterData("5401", "VEHICLE")["Data"][0];
             Assert.Equal("CAR/JEEP/VAN", (string)car["VEH_CLASS_DESC"]);
             Assert.Equal(100, (int)car["fare"]);
+        }
+
+        [Fact]
+        public void TariffKeepsFaresWithPaise()
+        {
+            DBCommon.sava_data("INSERT INTO PT_PAY_TARIFF VALUES (401, 1, '2020-01-01', 62.05, 11, 1, 4, 5401, 5401, 5401, 0)");
+            try
+            {
+                JToken tariffs = MasterData("5401", "TARIFF")["Data"];
+                Assert.Equal(62.05m, (decimal)tariffs.Single(t => (int)t["TARIFF_CODE"] == 401)["TARIFF_FARE"]);
+                Assert.Equal(JTokenType.Integer, tariffs.Single(t => (int)t["TARIFF_CODE"] == 101)["TARIFF_FARE"].Type);
+            }
+            finally
+            {
+                DBCommon.sava_data("DELETE FROM PT_PAY_TARIFF WHERE TARIFF_CODE = 401");
+            }
         }
 
         [Fact]

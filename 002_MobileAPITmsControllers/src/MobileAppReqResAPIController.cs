@@ -222,8 +222,8 @@ namespace MobileAPITms.Controllers
                                             byte[] image_data = Convert.FromBase64String(Image);
 
                                             using (MemoryStream memory = new MemoryStream(image_data))
+                                            using (System.Drawing.Image imgFromMemoryStream = System.Drawing.Image.FromStream(memory))
                                             {
-                                                System.Drawing.Image imgFromMemoryStream = System.Drawing.Image.FromStream(memory);
                                                 string filePath = Path.Combine(DirectoryPath, year, month, day);
                                                 string DirectoryTargetFile = Path.Combine(filePath, txnNo + ".jpg");
                                                 if (!Directory.Exists(filePath))
@@ -259,6 +259,7 @@ namespace MobileAPITms.Controllers
                                 subTxnStatus = 1;
                                 double txnAmount = 0.0;
 
+                                subTxnTypeCode = Convert.ToInt16(DBCommon.GetSingleRecord("SUBTXN_CODE", "PT_SUBTXN_TYPE", "where TXN_TYPE_CODE=14 and SUBTXN_DESC='" + SqlQuote(MopORExemptType) + "'"));
                                 if (tariffCode != "0")
                                 {
                                     txnAmtPaid = DBCommon.GetSingleRecord("TARIFF_FARE", "PT_PAY_TARIFF", "where TARIFF_CODE=" + SqlNumber(tariffCode));
@@ -266,7 +267,6 @@ namespace MobileAPITms.Controllers
                                 }
                                 else
                                 {
-                                    subTxnTypeCode = Convert.ToInt16(DBCommon.GetSingleRecord("SUBTXN_CODE", "PT_SUBTXN_TYPE", "where TXN_TYPE_CODE=14 and SUBTXN_DESC='" + SqlQuote(MopORExemptType) + "'"));
                                     tariffCode = DBCommon.GetSingleRecord("TARIFF_CODE", "PT_PAY_TARIFF", "where TXN_TYPE_CODE=" + TxnTypeCode.ToString() + " and SUBTXN_CODE=" + subTxnTypeCode.ToString() + " and VEH_CLASS_CODE=" + vehClass.ToString() + " and FROM_PLAZA=" + plazaCode + " and TO_PLAZA=" + plazaCode + " AND TARIFF_VER = " + tariffVer.ToString() + "");
                                     txnAmtPaid = DBCommon.GetSingleRecord("TARIFF_FARE", "PT_PAY_TARIFF", "where TXN_TYPE_CODE=" + TxnTypeCode.ToString() + " and SUBTXN_CODE=" + subTxnTypeCode.ToString() + " and VEH_CLASS_CODE=" + vehClass.ToString() + " and FROM_PLAZA=" + plazaCode + " and TO_PLAZA=" + plazaCode + " AND TARIFF_VER = " + tariffVer.ToString() + "");
                                     txnAmount = Convert.ToDouble(txnAmtPaid);
@@ -293,8 +293,8 @@ namespace MobileAPITms.Controllers
                                         byte[] image_data = Convert.FromBase64String(Image);
 
                                         using (MemoryStream memory = new MemoryStream(image_data))
+                                        using (System.Drawing.Image imgFromMemoryStream = System.Drawing.Image.FromStream(memory))
                                         {
-                                            System.Drawing.Image imgFromMemoryStream = System.Drawing.Image.FromStream(memory);
                                             string filePath = Path.Combine(DirectoryPath, year, month, day);
 
 
@@ -632,7 +632,7 @@ namespace MobileAPITms.Controllers
                         {
                             action_text = "Error in Logout" + user;
                             errorCode = "203";
-                            action = "SUCCESS";
+                            action = "FAILURE";
                         }
 
                     }
@@ -897,7 +897,8 @@ namespace MobileAPITms.Controllers
             resultTable.Rows.Add(errorCode, action, action_text);
 
             var resultJson = new { Response_Code = resultTable.Rows[0].Table, Data = dt };
-            string responseString = JsonConvert.SerializeObject(resultJson).Replace(".0", "");
+            // Whole numbers are sent without their ".0"; strings and other numbers stay as they are.
+            string responseString = Regex.Replace(JsonConvert.SerializeObject(resultJson), @"""(?:[^""\\]|\\.)*""|(?<=\d)\.0+(?=[,}\]])", m => m.Value.StartsWith("\"") ? m.Value : "");
             ClsMaintainLog.WriteApiLog("MasterData", requestData, resultJson.ToString());
             response.StatusCode = System.Net.HttpStatusCode.OK;
             response.Content = new StringContent(responseString, System.Text.Encoding.UTF8, "application/json");
