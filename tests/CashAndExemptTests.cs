@@ -77,6 +77,15 @@ namespace Tests
         }
 
         [Fact]
+        public void MoreTransactionsThanTheConnectionPoolHoldsAllGoThrough()
+        {
+            for (int i = 0; i < 101; i++)
+            {
+                Assert.Equal("200", (string)CashAndExempt(Request("1", "KA10EX1000", "EXEMPT", "VIP"))["ResponseCode"]);
+            }
+        }
+
+        [Fact]
         public void PartialOnlineLaneRecordsTransaction()
         {
             JObject answer = CashAndExempt(Request("2", "KA10PO0001", "CASH", "CASH"));

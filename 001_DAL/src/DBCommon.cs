@@ -510,6 +510,13 @@ namespace DAL
                     );
                 throw;
             }
+            finally
+            {
+                if (myConnection.State == ConnectionState.Open)
+                {
+                    myConnection.Close();
+                }
+            }
 
         }
 

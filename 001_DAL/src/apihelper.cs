@@ -60,7 +60,7 @@ namespace DAL
 
             catch (Exception ex)
             {
-                ClsMaintainLog.WriteErrorLogAPI(System.Reflection.MethodBase.GetCurrentMethod().Name.ToString(), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
+                ClsMaintainLog.WriteErrorLogAPI(nameof(GetNIC_Token), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
                 return access_token;
             }
         }
@@ -91,7 +91,7 @@ namespace DAL
 
                     if (!response.IsSuccessStatusCode)
                     {
-                        ClsMaintainLog.WriteErrorLogAPI(MethodBase.GetCurrentMethod().Name, "Response status: " + response.IsSuccessStatusCode, "REQUEST FAILED");
+                        ClsMaintainLog.WriteErrorLogAPI(nameof(GetTAGID_ByRegNo_ChasiNo), "Response status: " + response.IsSuccessStatusCode, "REQUEST FAILED");
                         // "SKIP" covers non-success status, no matching entry and any exception,
                         // while "NOT FOUND" covers only an empty or FAILURE body; callers can tell
                         // these apart.
@@ -173,7 +173,7 @@ namespace DAL
 
             catch (Exception ex)
             {
-                ClsMaintainLog.WriteErrorLogAPI(MethodBase.GetCurrentMethod().Name, "IN EXCEPTION", "EXCEPTION: " + ex?.ToString());
+                ClsMaintainLog.WriteErrorLogAPI(nameof(GetTAGID_ByRegNo_ChasiNo), "IN EXCEPTION", "EXCEPTION: " + ex?.ToString());
                 return "SKIP";
             }
         }
@@ -214,7 +214,7 @@ namespace DAL
 
             catch (Exception ex)
             {
-                ClsMaintainLog.WriteErrorLogAPI(System.Reflection.MethodBase.GetCurrentMethod().Name.ToString(), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
+                ClsMaintainLog.WriteErrorLogAPI(nameof(GetVehDetails), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
                 return null;
             }
         }
@@ -243,7 +243,7 @@ namespace DAL
 
                     if (!response.IsSuccessStatusCode)
                     {
-                        ClsMaintainLog.WriteErrorLogAPI(MethodBase.GetCurrentMethod().Name, "Response status: " + response.IsSuccessStatusCode, "REQUEST FAILED");
+                        ClsMaintainLog.WriteErrorLogAPI(nameof(ValidateTagId), "Response status: " + response.IsSuccessStatusCode, "REQUEST FAILED");
                         return "SKIP";
                     }
 
@@ -300,7 +300,7 @@ namespace DAL
 
             catch (Exception ex)
             {
-                ClsMaintainLog.WriteErrorLogAPI(MethodBase.GetCurrentMethod().Name, "IN EXCEPTION", "EXCEPTION: " + ex?.ToString());
+                ClsMaintainLog.WriteErrorLogAPI(nameof(ValidateTagId), "IN EXCEPTION", "EXCEPTION: " + ex?.ToString());
                 return "SKIP";
             }
         }

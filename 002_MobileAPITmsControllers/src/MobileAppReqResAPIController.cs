@@ -1361,7 +1361,7 @@ namespace MobileAPITms.Controllers
                         }
                         catch (Exception ex)
                         {
-                            ClsMaintainLog.WriteErrorLogAPI(MethodBase.GetCurrentMethod().Name.ToString(), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
+                            ClsMaintainLog.WriteErrorLogAPI(nameof(TagTxn), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
                             action_text = " TAG TXN FAILED IN ONLINE MODE FOR " + vrn + " : " + ex.Message.ToString();
                             errorCode = "501";
                             action = "FAILURE";
@@ -1447,7 +1447,7 @@ namespace MobileAPITms.Controllers
                                 }
                                 catch (System.Net.Sockets.SocketException ex)
                                 {
-                                    ClsMaintainLog.WriteErrorLogAPI(MethodBase.GetCurrentMethod().Name.ToString(), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
+                                    ClsMaintainLog.WriteErrorLogAPI(nameof(TagTxn), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
                                     action_text = " TAG TXN FAILED IN PARTIAL_ONLINE MODE FOR " + vrn + " : " + ex.Message.ToString();
                                     errorCode = "501";
                                     action = "FAILURE";
@@ -1540,7 +1540,7 @@ namespace MobileAPITms.Controllers
                                     }
                                     catch (System.Net.Sockets.SocketException ex)
                                     {
-                                        ClsMaintainLog.WriteErrorLogAPI(MethodBase.GetCurrentMethod().Name.ToString(), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
+                                        ClsMaintainLog.WriteErrorLogAPI(nameof(TagTxn), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
                                         action_text = " TAG TXN FAILED IN PARTIAL_ONLINE MODE FOR " + vrn + " : " + ex.Message.ToString();
                                         errorCode = "501";
                                         action = "FAILURE";
@@ -1551,7 +1551,7 @@ namespace MobileAPITms.Controllers
                         }
                         catch (Exception ex)
                         {
-                            ClsMaintainLog.WriteErrorLogAPI(MethodBase.GetCurrentMethod().Name.ToString(), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
+                            ClsMaintainLog.WriteErrorLogAPI(nameof(TagTxn), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
                             action_text = " TAG TXN FAILED IN PARTIAL_ONLINE MODE FOR " + vrn + " : " + ex.Message.ToString();
                             errorCode = "501";
                             action = "FAILURE";
@@ -1572,7 +1572,7 @@ namespace MobileAPITms.Controllers
 
             catch (Exception ex)
             {
-                ClsMaintainLog.WriteErrorLogAPI(MethodBase.GetCurrentMethod().Name.ToString(), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
+                ClsMaintainLog.WriteErrorLogAPI(nameof(TagTxn), "IN EXCEPTION", "EXCEPTION:" + ex.ToString());
                 action_text = " TAG TXN FAILED FOR " + vrn + " : " + ex.Message.ToString();
                 errorCode = "501";
                 action = "FAILURE";
