@@ -4,7 +4,7 @@ set -e
 cd "$(dirname "$0")"
 export MONO_IOMAP=all
 dotnet build Backend.sln
-001_DAL/db/setup.sh
+DAL/db/setup.sh
 # ClsMaintainLog's D:\Mobile_Api_Error_Log, which MONO_IOMAP maps to D:/Mobile_Api_Error_Log
 # under the tests' working folder, is made there afresh, as drive D is on Windows.
 rm -rf tests/bin/Debug/net48/D:*
