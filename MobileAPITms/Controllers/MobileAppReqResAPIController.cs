@@ -104,7 +104,7 @@ namespace MobileAPITms.Controllers
                 string vrn = (string)requestCashAndExempt.tagId_OR_vrn;
                 string lane_no = (string)requestCashAndExempt.laneNo;
                 string currectTime = (string)requestCashAndExempt.TxnTimeStamp;
-                Int32 plazaAvailability = -1;
+                Int32 isLanePhysical = -1;
                 string mode = "";
                 if (plazaCodeCashExempt != plazaCode)
                 {
@@ -116,16 +116,16 @@ namespace MobileAPITms.Controllers
                 else
                 {
 
-                    plazaAvailability = Convert.ToInt16(DBCommon.GetSingleRecord("IS_LANE_PHYSICAL", "PT_LANES_VIRTUAL", "WHERE LANE_NO=" + SqlNumber(lane_no)));
+                    isLanePhysical = Convert.ToInt16(DBCommon.GetSingleRecord("IS_LANE_PHYSICAL", "PT_LANES_VIRTUAL", "WHERE LANE_NO=" + SqlNumber(lane_no)));
 
-                    if (plazaAvailability == 1)
+                    if (isLanePhysical == 1)
                     {
                         mode = "ONLINE";
 
                     }
                     else
                     {
-                        mode = plazaAvailability == 0 ? "PARTIAL_ONLINE" : "";
+                        mode = isLanePhysical == 0 ? "PARTIAL_ONLINE" : "";
 
                     }
 
@@ -152,7 +152,7 @@ namespace MobileAPITms.Controllers
                         DateTime totime = DateTime.Now;
 
                         string laneDesc = DBCommon.GetSingleRecord("LANE_DESC", "PT_LANES_VIRTUAL", "WHERE LANE_NO=" + SqlNumber(lane_no) + " AND ACTIVE_LANE=1");
-                        int tariffVer = Convert.ToInt32((DBCommon.GetSingleRecord("MAX(TARIFF_VER)", "PT_PAY_TARIFF", "WHERE TARIFF_ACT_DT<=sysdate AND PLAZA_CODE=" + plazaCode + " AND B_CANCEL=0")));
+                        int tariffVer = Convert.ToInt32(DBCommon.GetSingleRecord("MAX(TARIFF_VER)", "PT_PAY_TARIFF", "WHERE TARIFF_ACT_DT<=sysdate AND PLAZA_CODE=" + plazaCode + " AND B_CANCEL=0"));
                         Int64 ii_shift_code = DBCommon.GenerateShiftCode(plazaCodeCashExempt, lane_no);
                         string shiftCode = DBCommon.DbGetCurrentShiftCode(System.DateTime.Now);
 
@@ -442,10 +442,10 @@ namespace MobileAPITms.Controllers
 
 
 
-            var e = new { ResponseCode = errorCode, Result = action, ResponseMessage = action_text };
+            var responseMessage = new { ResponseCode = errorCode, Result = action, ResponseMessage = action_text };
 
-            string result = JsonConvert.SerializeObject(@e);
-            ClsMaintainLog.WriteApiLog("CashAndExempt", requestData, e.ToString());
+            string result = JsonConvert.SerializeObject(responseMessage);
+            ClsMaintainLog.WriteApiLog("CashAndExempt", requestData, responseMessage.ToString());
             response.StatusCode = System.Net.HttpStatusCode.OK;
             response.Content = new StringContent(result, System.Text.Encoding.UTF8, "application/json");
             return response;
@@ -525,45 +525,35 @@ namespace MobileAPITms.Controllers
                             else if (checkLogin != user)
                             {
                                 string errMsg = "";
-                                string chkLoginAppendError = checkLogin;
-                                switch (chkLoginAppendError)
+                                switch (checkLogin)
                                 {
                                     case "1":
-                                        string appendASD = "user_stat = 1 OR 0";
-                                        errMsg = appendASD;
+                                        errMsg = "user_stat = 1 OR 0";
 
                                         break;
                                     case "2":
-                                        string appendISP = "user_stat = 2";
-                                        errMsg = appendISP;
+                                        errMsg = "user_stat = 2";
                                         break;
                                     case "3":
-                                        string appendTP = "user_stat = 3";
-                                        errMsg = appendTP;
+                                        errMsg = "user_stat = 3";
                                         break;
                                     case "4":
-                                        string appendUL = "user_stat = 6";
-                                        errMsg = appendUL;
+                                        errMsg = "user_stat = 6";
                                         break;
                                     case "5":
-                                        string appendIR = "Incorrect roleId";
-                                        errMsg = appendIR;
+                                        errMsg = "Incorrect roleId";
                                         break;
                                     case "6":
-                                        string appendAD = "user_active_dt greater than current_time";
-                                        errMsg = appendAD;
+                                        errMsg = "user_active_dt greater than current_time";
                                         break;
                                     case "7":
-                                        string appendED = "user_exp_dt lower than current_time";
-                                        errMsg = appendED;
+                                        errMsg = "user_exp_dt lower than current_time";
                                         break;
                                     case "8":
-                                        string appendNDF = "NO_DATA_FOUND";
-                                        errMsg = appendNDF;
+                                        errMsg = "NO_DATA_FOUND";
                                         break;
                                     case "9":
-                                        string appendTMR = "TOO_MANY_ROWS";
-                                        errMsg = appendTMR;
+                                        errMsg = "TOO_MANY_ROWS";
                                         break;
                                 }
                                 action_text = user + " Unable to Log In, Error : " + errMsg;
@@ -916,7 +906,7 @@ namespace MobileAPITms.Controllers
         public async Task<HttpResponseMessage> TagTxn(HttpRequestMessage tagTxn)
         {
             HttpResponseMessage response = new HttpResponseMessage();
-            bool Iskgvalid;
+            bool isTagValid;
             string action_text = "";
             string errorCode = "";
             string action = "";
@@ -942,8 +932,8 @@ namespace MobileAPITms.Controllers
             }
             string tagId = "";
             string txnNo = "0";
-            Int32 plazaAvalilabity = -1;
-            string mod = "";
+            Int32 isLanePhysical = -1;
+            string mode = "";
             string day = System.DateTime.Now.ToString("dd");
             string month = System.DateTime.Now.ToString("MMM");
             string year = System.DateTime.Now.ToString("yyyy");
@@ -963,20 +953,20 @@ namespace MobileAPITms.Controllers
                 else
                 {
 
-                    plazaAvalilabity = Convert.ToInt16(DBCommon.GetSingleRecord("IS_LANE_PHYSICAL", "PT_LANES_VIRTUAL", "WHERE LANE_NO=" + SqlNumber(laneNo)));
+                    isLanePhysical = Convert.ToInt16(DBCommon.GetSingleRecord("IS_LANE_PHYSICAL", "PT_LANES_VIRTUAL", "WHERE LANE_NO=" + SqlNumber(laneNo)));
 
-                    if (plazaAvalilabity == 1)
+                    if (isLanePhysical == 1)
                     {
-                        mod = "ONLINE";
+                        mode = "ONLINE";
                         ClsMaintainLog.WriteApiLog("Tag", "test", "test2");
                     }
                     else
                     {
-                        mod = plazaAvalilabity == 0 ? "PARTIAL_ONLINE" : "";
+                        mode = isLanePhysical == 0 ? "PARTIAL_ONLINE" : "";
 
                     }
 
-                    if (mod.ToUpper() == "ONLINE")
+                    if (mode.ToUpper() == "ONLINE")
                     {
                         try
                         {
@@ -1002,19 +992,19 @@ namespace MobileAPITms.Controllers
                                 {
                                     ClsMaintainLog.WriteApiLog("Tag", "test", "test4");
 
-                                    string id = System.Configuration.ConfigurationManager.AppSettings["Active_Mapper_Url"].ToString();
-                                    string Nid = await apihelp.GetTAGID_ByRegNo_ChasiNo(id, vrn);
-                                    if (Nid == "SKIP")
+                                    string mapperUrl = System.Configuration.ConfigurationManager.AppSettings["Active_Mapper_Url"].ToString();
+                                    string tagDetails = await apihelp.GetTAGID_ByRegNo_ChasiNo(mapperUrl, vrn);
+                                    if (tagDetails == "SKIP")
                                     {
                                         action_text = " UNABLE TO FETCH TAG ID ";
                                         errorCode = "203";
                                         action = "FAILURE";
                                         ClsMaintainLog.WriteApiLog("Tag", "test", "test5");
                                     }
-                                    else if (Nid != "NOT FOUND")
+                                    else if (tagDetails != "NOT FOUND")
                                     {
                                         ClsMaintainLog.WriteApiLog("Tag", "test", "test6");
-                                        string[] Tag_and_Veh_details = Nid.Split('_');
+                                        string[] Tag_and_Veh_details = tagDetails.Split('_');
                                         tagId = Tag_and_Veh_details[0];
                                         int Veh_Class_type = Convert.ToInt32(Tag_and_Veh_details[1]);
                                         ISSUER_ID = Tag_and_Veh_details[2];
@@ -1023,9 +1013,8 @@ namespace MobileAPITms.Controllers
 
                                         DateTime fromtime = DateTime.Now - timebefore;
                                         DateTime totime = DateTime.Now;
-                                        string[] resultTime = new string[] { "WHERE TAG_ID = '", SqlQuote(tagId), "' AND TIME_STAMP BETWEEN TO_TIMESTAMP('", fromtime.ToString("dd/MM/yyyy H:m:s"), "','DD/MM/YYYY HH24:MI:SS') AND TO_TIMESTAMP('", totime.ToString("dd/MM/yyyy H:m:s"), "','DD/MM/YYYY HH24:MI:SS')" };
                                         string tag_id_txn = DBCommon.GetSingleRecord(" DISTINCT TAG_ID", "TXN_DETAIL_CCH",
-                                                                                string.Concat(resultTime));
+                                                                                "WHERE TAG_ID = '" + SqlQuote(tagId) + "' AND TIME_STAMP BETWEEN TO_TIMESTAMP('" + fromtime.ToString("dd/MM/yyyy H:m:s") + "','DD/MM/YYYY HH24:MI:SS') AND TO_TIMESTAMP('" + totime.ToString("dd/MM/yyyy H:m:s") + "','DD/MM/YYYY HH24:MI:SS')");
 
                                         ClsMaintainLog.WriteApiLog("Tag", "test", "test7");
                                         if (tag_id_txn == tagId)
@@ -1046,47 +1035,42 @@ namespace MobileAPITms.Controllers
                                             string VehicleClassCode = DBCommon.GetSingleRecord("VEH_CLASS_CODE", "PT_CCH_VEHCLASS", "WHERE CCH_VEHCLASS_CODE = " + Veh_Class_type.ToString());
                                             string VehicleClassDesc = DBCommon.GetSingleRecord("VEH_CLASS_DESC", "PT_VEH_CLASS", "WHERE VEH_CLASS_CODE =" + VehicleClassCode);
 
-                                            int tariffVer = Convert.ToInt32((DBCommon.GetSingleRecord("MAX(TARIFF_VER)", "PT_PAY_TARIFF", "WHERE TARIFF_ACT_DT<=sysdate AND PLAZA_CODE=" + plazaCode + " AND B_CANCEL=0")));
-                                            string[] resultTariffCode = new string[] { "where TXN_TYPE_CODE=", TxnTypeCode.ToString(), " and SUBTXN_CODE=", subTxnTypeCode.ToString(), " and VEH_CLASS_CODE=", VehicleClassCode, " and FROM_PLAZA=", plazaCode, " and TO_PLAZA=", plazaCode, " AND TARIFF_VER = ", tariffVer.ToString() };
+                                            int tariffVer = Convert.ToInt32(DBCommon.GetSingleRecord("MAX(TARIFF_VER)", "PT_PAY_TARIFF", "WHERE TARIFF_ACT_DT<=sysdate AND PLAZA_CODE=" + plazaCode + " AND B_CANCEL=0"));
                                             string tariffCode = DBCommon.GetSingleRecord("TARIFF_CODE", "PT_PAY_TARIFF",
-                                                                string.Concat(resultTariffCode));
-                                            string[] resultFare = new string[] { "where TXN_TYPE_CODE=", TxnTypeCode.ToString(), " and SUBTXN_CODE=", subTxnTypeCode.ToString(), " and VEH_CLASS_CODE=", VehicleClassCode, " and FROM_PLAZA=", plazaCode, " and TO_PLAZA=", plazaCode, " AND TARIFF_VER = ", tariffVer.ToString() };
+                                                                "where TXN_TYPE_CODE=" + TxnTypeCode.ToString() + " and SUBTXN_CODE=" + subTxnTypeCode.ToString() + " and VEH_CLASS_CODE=" + VehicleClassCode + " and FROM_PLAZA=" + plazaCode + " and TO_PLAZA=" + plazaCode + " AND TARIFF_VER = " + tariffVer.ToString());
                                             string txnAmtTarrif = DBCommon.GetSingleRecord("TARIFF_FARE", "PT_PAY_TARIFF",
-                                                                string.Concat(resultFare));
-                                            string[] resultTxnAmt = new string[] { "where TXN_TYPE_CODE= 11 and SUBTXN_CODE=1 and VEH_CLASS_CODE=", VehicleClassCode, " and FROM_PLAZA=", plazaCode, " and TO_PLAZA=", plazaCode, " AND TARIFF_VER = ", tariffVer.ToString() };
+                                                                "where TXN_TYPE_CODE=" + TxnTypeCode.ToString() + " and SUBTXN_CODE=" + subTxnTypeCode.ToString() + " and VEH_CLASS_CODE=" + VehicleClassCode + " and FROM_PLAZA=" + plazaCode + " and TO_PLAZA=" + plazaCode + " AND TARIFF_VER = " + tariffVer.ToString());
                                             double txnAmount =
                                                 Convert.ToDouble(DBCommon.GetSingleRecord("TARIFF_FARE", "PT_PAY_TARIFF",
-                                                                                          string.Concat(resultTxnAmt)));
+                                                                                          "where TXN_TYPE_CODE= 11 and SUBTXN_CODE=1 and VEH_CLASS_CODE=" + VehicleClassCode + " and FROM_PLAZA=" + plazaCode + " and TO_PLAZA=" + plazaCode + " AND TARIFF_VER = " + tariffVer.ToString()));
 
-                                            string plPlazaHex_rgChassisNo_plChassisNo = tagId;
-                                            string plPlazaHicBinVal = Convertor.HexStringtoBinaryString(plPlazaHex_rgChassisNo_plChassisNo);
+                                            string tagIdBinary = Convertor.HexStringtoBinaryString(tagId);
 
-                                            string plBinValue = plPlazaHicBinVal.Substring(14, 24);
-                                            int gs1Id = Convertor.BinaryStringToDecimal(plBinValue);
-                                            Iskgvalid = (((plPlazaHicBinVal.Substring(0, 8) != "00110100") || (gs1Id != 8907272)) ? false : true);
+                                            string gs1IdBinary = tagIdBinary.Substring(14, 24);
+                                            int gs1Id = Convertor.BinaryStringToDecimal(gs1IdBinary);
+                                            isTagValid = (((tagIdBinary.Substring(0, 8) != "00110100") || (gs1Id != 8907272)) ? false : true);
 
                                             ClsMaintainLog.WriteApiLog("Tag", "test", "test9");
-                                            if (Iskgvalid)
+                                            if (isTagValid)
                                             {
                                                 TAG_GS1_ID = gs1Id.ToString();
 
-                                                string cchVendID = plPlazaHicBinVal.Substring(38, 5);
+                                                string cchVendID = tagIdBinary.Substring(38, 5);
                                                 TAG_CCHID = Convertor.BinaryStringToDecimal(cchVendID);
 
-                                                string tagVendId = plPlazaHicBinVal.Substring(43, 5);
+                                                string tagVendId = tagIdBinary.Substring(43, 5);
                                                 CCHVendor_ID = Convert.ToString(Convertor.BinaryStringToDecimal(tagVendId));
 
-                                                string vehSerNo = plPlazaHicBinVal.Substring(48, 26);
-                                                string vehSerNoBinToDec = Convert.ToString(Convertor.BinaryStringToDecimal(vehSerNo));
-                                                CCH_VehSerialNumber = vehSerNoBinToDec.ToString();
+                                                string vehSerNo = tagIdBinary.Substring(48, 26);
+                                                CCH_VehSerialNumber = Convert.ToString(Convertor.BinaryStringToDecimal(vehSerNo));
 
-                                                string MVR_Data = plPlazaHicBinVal.Substring(74, 6);
+                                                string MVR_Data = tagIdBinary.Substring(74, 6);
                                                 FUTURE_USE = Convert.ToString(Convertor.BinaryStringToDecimal(MVR_Data));
 
-                                                string signatureData = plPlazaHicBinVal.Substring(80, 16);
+                                                string signatureData = tagIdBinary.Substring(80, 16);
                                                 CHECK_SUM = Convert.ToString(Convertor.BinaryStringToDecimal(signatureData));
 
-                                                ISSUER_ID = Convert.ToString(Convertor.BinaryStringToDecimal(plPlazaHicBinVal.Substring(43, 20)));
+                                                ISSUER_ID = Convert.ToString(Convertor.BinaryStringToDecimal(tagIdBinary.Substring(43, 20)));
 
                                                 ClsMaintainLog.WriteApiLog("Tag", "test", "test10");
                                             }
@@ -1167,25 +1151,25 @@ namespace MobileAPITms.Controllers
                                 else
                                 {
                                     ClsMaintainLog.WriteApiLog("Tag", "test", "test19");
-                                    string[] plazaCodeContainer = vrn.Split(',');
+                                    string[] tagIdAndUserMemory = vrn.Split(',');
 
-                                    tagId = plazaCodeContainer[0];
-                                    l_UserMemory = plazaCodeContainer[1];
+                                    tagId = tagIdAndUserMemory[0];
+                                    l_UserMemory = tagIdAndUserMemory[1];
 
                                     string inputPatternChassisNo = l_UserMemory.Substring(0, 24);
 
                                     inputPatternChassisNo = ConvertHexToString(inputPatternChassisNo);
 
-                                    Regex plazaCode_Txt = new Regex("[^a-zA-Z0-9]");
+                                    Regex nonAlphanumeric = new Regex("[^a-zA-Z0-9]");
 
-                                    inputPatternChassisNo = plazaCode_Txt.Replace(inputPatternChassisNo, "");
+                                    inputPatternChassisNo = nonAlphanumeric.Replace(inputPatternChassisNo, "");
 
-                                    string laneNo_String_Txt = l_UserMemory.Substring(24, 2);
+                                    string vehClassHex = l_UserMemory.Substring(24, 2);
 
-                                    int vehClassNo = Convert.ToInt32(laneNo_String_Txt, 16);      //Converts the hexadecimal string representation to an integer.
+                                    int vehClassNo = Convert.ToInt32(vehClassHex, 16);      //Converts the hexadecimal string representation to an integer.
 
-                                    string id = System.Configuration.ConfigurationManager.AppSettings["Active_Mapper_Url"].ToString();
-                                    string resultValidTag = await apihelp.ValidateTagId(id, tagId);
+                                    string mapperUrl = System.Configuration.ConfigurationManager.AppSettings["Active_Mapper_Url"].ToString();
+                                    string resultValidTag = await apihelp.ValidateTagId(mapperUrl, tagId);
                                     ClsMaintainLog.WriteApiLog("Tag", "test", "test20");
                                     if (tagId != resultValidTag)
                                     {
@@ -1198,9 +1182,8 @@ namespace MobileAPITms.Controllers
                                         TimeSpan timebefore = TimeSpan.FromMinutes(cchTxnBeforeMin);
                                         DateTime fromtime = DateTime.Now - timebefore;
                                         DateTime totime = DateTime.Now;
-                                        string[] resultTime = new string[] { "WHERE TAG_ID = '", SqlQuote(tagId), "' AND TIME_STAMP BETWEEN TO_TIMESTAMP('", fromtime.ToString("dd/MM/yyyy H:m:s"), "','DD/MM/YYYY HH24:MI:SS') AND TO_TIMESTAMP('", totime.ToString("dd/MM/yyyy H:m:s"), "','DD/MM/YYYY HH24:MI:SS')" };
                                         string tag_id_txn = DBCommon.GetSingleRecord(" DISTINCT TAG_ID", "TXN_DETAIL_CCH",
-                                                                                string.Concat(resultTime));
+                                                                                "WHERE TAG_ID = '" + SqlQuote(tagId) + "' AND TIME_STAMP BETWEEN TO_TIMESTAMP('" + fromtime.ToString("dd/MM/yyyy H:m:s") + "','DD/MM/YYYY HH24:MI:SS') AND TO_TIMESTAMP('" + totime.ToString("dd/MM/yyyy H:m:s") + "','DD/MM/YYYY HH24:MI:SS')");
                                         ClsMaintainLog.WriteApiLog("Tag", "test", "test21");
 
                                         if (tag_id_txn == tagId)
@@ -1227,48 +1210,43 @@ namespace MobileAPITms.Controllers
                                                 string VehicleClassCode = DBCommon.GetSingleRecord("VEH_CLASS_CODE", "PT_CCH_VEHCLASS", "WHERE CCH_VEHCLASS_CODE = " + vehClassNo.ToString());
                                                 string VehicleClassDesc = DBCommon.GetSingleRecord("VEH_CLASS_DESC", "PT_VEH_CLASS", "WHERE VEH_CLASS_CODE =" + VehicleClassCode);
 
-                                                int tariffVer = Convert.ToInt32((DBCommon.GetSingleRecord("MAX(TARIFF_VER)", "PT_PAY_TARIFF", "WHERE TARIFF_ACT_DT<=sysdate AND PLAZA_CODE=" + plazaCode + " AND B_CANCEL=0")));
+                                                int tariffVer = Convert.ToInt32(DBCommon.GetSingleRecord("MAX(TARIFF_VER)", "PT_PAY_TARIFF", "WHERE TARIFF_ACT_DT<=sysdate AND PLAZA_CODE=" + plazaCode + " AND B_CANCEL=0"));
 
-                                                string[] resultTariffCode = new string[] { "where TXN_TYPE_CODE=", TxnTypeCode.ToString(), " and SUBTXN_CODE=", subTxnTypeCode.ToString(), " and VEH_CLASS_CODE=", VehicleClassCode, " and FROM_PLAZA=", plazaCode, " and TO_PLAZA=", plazaCode, " AND TARIFF_VER = ", tariffVer.ToString() };
                                                 string tariffCode = DBCommon.GetSingleRecord("TARIFF_CODE", "PT_PAY_TARIFF",
-                                                                    string.Concat(resultTariffCode));
-                                                string[] resultFare = new string[] { "where TXN_TYPE_CODE=", TxnTypeCode.ToString(), " and SUBTXN_CODE=", subTxnTypeCode.ToString(), " and VEH_CLASS_CODE=", VehicleClassCode, " and FROM_PLAZA=", plazaCode, " and TO_PLAZA=", plazaCode, " AND TARIFF_VER = ", tariffVer.ToString() };
+                                                                    "where TXN_TYPE_CODE=" + TxnTypeCode.ToString() + " and SUBTXN_CODE=" + subTxnTypeCode.ToString() + " and VEH_CLASS_CODE=" + VehicleClassCode + " and FROM_PLAZA=" + plazaCode + " and TO_PLAZA=" + plazaCode + " AND TARIFF_VER = " + tariffVer.ToString());
                                                 string txnAmtTarrif = DBCommon.GetSingleRecord("TARIFF_FARE", "PT_PAY_TARIFF",
-                                                                    string.Concat(resultFare));
-                                                string[] resultTxnAmt = new string[] { "where TXN_TYPE_CODE= 11 and SUBTXN_CODE= 1 and VEH_CLASS_CODE=", VehicleClassCode, " and FROM_PLAZA=", plazaCode, " and TO_PLAZA=", plazaCode, " AND TARIFF_VER = ", tariffVer.ToString() };
+                                                                    "where TXN_TYPE_CODE=" + TxnTypeCode.ToString() + " and SUBTXN_CODE=" + subTxnTypeCode.ToString() + " and VEH_CLASS_CODE=" + VehicleClassCode + " and FROM_PLAZA=" + plazaCode + " and TO_PLAZA=" + plazaCode + " AND TARIFF_VER = " + tariffVer.ToString());
                                                 double txnAmount =
                                                     Convert.ToDouble(DBCommon.GetSingleRecord("TARIFF_FARE", "PT_PAY_TARIFF",
-                                                                                              string.Concat(resultTxnAmt)));
+                                                                                              "where TXN_TYPE_CODE= 11 and SUBTXN_CODE= 1 and VEH_CLASS_CODE=" + VehicleClassCode + " and FROM_PLAZA=" + plazaCode + " and TO_PLAZA=" + plazaCode + " AND TARIFF_VER = " + tariffVer.ToString()));
 
-                                                string plPlazaHex_rgChassisNo_plChassisNo = tagId;
-                                                string plPlazaHicBinVal = Convertor.HexStringtoBinaryString(plPlazaHex_rgChassisNo_plChassisNo);
+                                                string tagIdBinary = Convertor.HexStringtoBinaryString(tagId);
 
-                                                string plBinValue = plPlazaHicBinVal.Substring(14, 24);
-                                                int gs1Id = Convertor.BinaryStringToDecimal(plBinValue);
-                                                Iskgvalid = (((plPlazaHicBinVal.Substring(0, 8) != "00110100") || (gs1Id != 8907272)) ? false : true);
+                                                string gs1IdBinary = tagIdBinary.Substring(14, 24);
+                                                int gs1Id = Convertor.BinaryStringToDecimal(gs1IdBinary);
+                                                isTagValid = (((tagIdBinary.Substring(0, 8) != "00110100") || (gs1Id != 8907272)) ? false : true);
 
                                                 ClsMaintainLog.WriteApiLog("Tag", "test", "test24");
 
-                                                if (Iskgvalid)
+                                                if (isTagValid)
                                                 {
                                                     TAG_GS1_ID = gs1Id.ToString();
 
-                                                    string cchVendID = plPlazaHicBinVal.Substring(38, 5);
+                                                    string cchVendID = tagIdBinary.Substring(38, 5);
                                                     TAG_CCHID = Convertor.BinaryStringToDecimal(cchVendID);
 
-                                                    string tagVendId = plPlazaHicBinVal.Substring(43, 5);
+                                                    string tagVendId = tagIdBinary.Substring(43, 5);
                                                     CCHVendor_ID = Convert.ToString(Convertor.BinaryStringToDecimal(tagVendId));
 
-                                                    string vehSerNo = plPlazaHicBinVal.Substring(48, 26);
-                                                    string vehSerNoBinToDec = Convert.ToString(Convertor.BinaryStringToDecimal(vehSerNo));
-                                                    CCH_VehSerialNumber = vehSerNoBinToDec.ToString();
+                                                    string vehSerNo = tagIdBinary.Substring(48, 26);
+                                                    CCH_VehSerialNumber = Convert.ToString(Convertor.BinaryStringToDecimal(vehSerNo));
 
-                                                    string MVR_Data = plPlazaHicBinVal.Substring(74, 6);
+                                                    string MVR_Data = tagIdBinary.Substring(74, 6);
                                                     FUTURE_USE = Convert.ToString(Convertor.BinaryStringToDecimal(MVR_Data));
 
-                                                    string signatureData = plPlazaHicBinVal.Substring(80, 16);
+                                                    string signatureData = tagIdBinary.Substring(80, 16);
                                                     CHECK_SUM = Convert.ToString(Convertor.BinaryStringToDecimal(signatureData));
-                                                    ISSUER_ID = Convert.ToString(Convertor.BinaryStringToDecimal(plPlazaHicBinVal.Substring(43, 20)));
+                                                    ISSUER_ID = Convert.ToString(Convertor.BinaryStringToDecimal(tagIdBinary.Substring(43, 20)));
 
                                                     ClsMaintainLog.WriteApiLog("Tag", "test", "test25");
                                                 }
@@ -1281,28 +1259,28 @@ namespace MobileAPITms.Controllers
                                                 DOUBLE_WHEEL = DBCommon.GetSingleRecord("DOUBLE_WHEEL", "PT_CCH_VEHCLASS", "WHERE CCH_VEHCLASS_CODE =" + CCH_VEH_CLASS.ToString());
                                                 VEHICLE_LENGTH = DBCommon.GetSingleRecord("VEHICLE_LENGTH", "PT_CCH_VEHCLASS", "WHERE CCH_VEHCLASS_CODE =" + CCH_VEH_CLASS.ToString());
 
-                                                int clash = plazaCodeContainer[1].Length;
+                                                int userMemoryLength = tagIdAndUserMemory[1].Length;
                                                 ClsMaintainLog.WriteApiLog("Tag", "test", "test26");
-                                                if (clash <= 100)
+                                                if (userMemoryLength <= 100)
                                                 {
-                                                    l_UserMemory = Convert.ToString(plazaCodeContainer[1]);
+                                                    l_UserMemory = Convert.ToString(tagIdAndUserMemory[1]);
 
                                                     ClsMaintainLog.WriteApiLog("Tag", "test", "test27");
                                                 }
                                                 else
                                                 {
-                                                    l_UserMemory = Convert.ToString(plazaCodeContainer[1].Substring(0, 100));
+                                                    l_UserMemory = Convert.ToString(tagIdAndUserMemory[1].Substring(0, 100));
                                                     ClsMaintainLog.WriteApiLog("Tag", "test", "test28");
                                                 }
 
-                                                if (clash >= 90)
+                                                if (userMemoryLength >= 90)
                                                 {
-                                                    Tag_signature = plazaCodeContainer[1].Substring(26, 64);
+                                                    Tag_signature = tagIdAndUserMemory[1].Substring(26, 64);
                                                     ClsMaintainLog.WriteApiLog("Tag", "test", "test29");
                                                 }
                                                 else
                                                 {
-                                                    Tag_signature = Convert.ToString(plazaCodeContainer[1]).PadRight(90, '0').Substring(26, 64);
+                                                    Tag_signature = Convert.ToString(tagIdAndUserMemory[1]).PadRight(90, '0').Substring(26, 64);
                                                     ClsMaintainLog.WriteApiLog("Tag", "test", "test30");
                                                 }
 
@@ -1368,7 +1346,7 @@ namespace MobileAPITms.Controllers
                         }
                     }
                     ////Partial Online////
-                    else if (mod.ToUpper() == "PARTIAL_ONLINE")
+                    else if (mode.ToUpper() == "PARTIAL_ONLINE")
                     {
                         ClsMaintainLog.WriteApiLog("Tag", "test", "test34");
                         try
@@ -1455,11 +1433,11 @@ namespace MobileAPITms.Controllers
                             }
                             else
                             {
-                                string[] plazaCodeContainer = vrn.Split(',');
-                                tagId = plazaCodeContainer[0];
-                                string id = System.Configuration.ConfigurationManager.AppSettings["Active_Mapper_Url"].ToString();
+                                string[] tagIdAndUserMemory = vrn.Split(',');
+                                tagId = tagIdAndUserMemory[0];
+                                string mapperUrl = System.Configuration.ConfigurationManager.AppSettings["Active_Mapper_Url"].ToString();
 
-                                string resultValidTag = await apihelp.ValidateTagId(id, tagId);
+                                string resultValidTag = await apihelp.ValidateTagId(mapperUrl, tagId);
                                 ClsMaintainLog.WriteApiLog("Tag", "test", "test36");
                                 if (tagId != resultValidTag)
                                 {
