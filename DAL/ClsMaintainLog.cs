@@ -31,8 +31,7 @@ namespace DAL
                     // Each AppendAllText opens and closes the file, so one entry takes five
                     // separate writes, all made under the lock.
                     File.AppendAllText(filePath, "\n==================================================================================================================================================\r\n");                
-                    DateTime A = System.DateTime.Now;                 
-                        File.AppendAllText(filePath, " Date-Time   : " + A.ToString() + "\r\n");
+                        File.AppendAllText(filePath, " Date-Time   : " + DateTime.Now.ToString() + "\r\n");
                         File.AppendAllText(filePath, " API : " + ApiName + "\r\n");
                         File.AppendAllText(filePath, " Request : " + request + "\r\n");
                         File.AppendAllText(filePath, " Response : " + response + "\r\n");
@@ -64,9 +63,8 @@ namespace DAL
                         Directory.CreateDirectory(folderPath);
                     }
                     File.AppendAllText(filePath, "\n==================================================================================================================================================\r\n");
-                    DateTime A = System.DateTime.Now;
              
-                            File.AppendAllText(filePath, " Date-Time   : " + A.ToString() + "\r\n");
+                            File.AppendAllText(filePath, " Date-Time   : " + DateTime.Now.ToString() + "\r\n");
                             File.AppendAllText(filePath, " Error Point : " + functionName + "\r\n");
                             File.AppendAllText(filePath, " STATUS : " + status + "\r\n");
                             File.AppendAllText(filePath, " Error  : " + error + "\r\n");

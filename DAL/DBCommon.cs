@@ -274,12 +274,12 @@ namespace DAL
                         {
                             if (str_replicate == "1")
                             {
-                                txn_date = Convert.ToString(DateTime.Now.AddDays(-1).ToString("dd-MMM-yyyy")); ;
+                                txn_date = Convert.ToString(DateTime.Now.AddDays(-1).ToString("dd-MMM-yyyy"));
                                 break;
                             }
                             else if (str_replicate == "2")
                             {
-                                txn_date = Convert.ToString(DateTime.Now.AddDays(1).ToString("dd-MMM-yyyy")); ;
+                                txn_date = Convert.ToString(DateTime.Now.AddDays(1).ToString("dd-MMM-yyyy"));
                                 break;
                             }
                             else
@@ -325,7 +325,7 @@ namespace DAL
                             }
                             else if (str_replicate == "2")
                             {
-                               txn_date = Convert.ToString(DateTime.Now.AddDays(1).ToString("dd-MMM-yyyy")); ;
+                               txn_date = Convert.ToString(DateTime.Now.AddDays(1).ToString("dd-MMM-yyyy"));
                                break;
                             }
                             else
@@ -341,7 +341,7 @@ namespace DAL
 
                         if (str_replicate == "1")
                         {
-                            txn_date = Convert.ToString(DateTime.Now.AddDays(-1).ToString("dd-MMM-yyyy")); ;
+                            txn_date = Convert.ToString(DateTime.Now.AddDays(-1).ToString("dd-MMM-yyyy"));
                             break;
                         }
                         else if (str_replicate == "2")

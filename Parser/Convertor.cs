@@ -14,8 +14,8 @@ namespace Parser
             StringBuilder result = new StringBuilder(binary.Length / 8 + 1);
 
             // pad with 0's
-            int mod4 = binary.Length % 8;
-            if (mod4 != 0)
+            int mod8 = binary.Length % 8;
+            if (mod8 != 0)
             {
                 // pad to multiple of 8
                 binary = binary.PadLeft(((binary.Length / 8) + 1) * 8, '0');
@@ -52,17 +52,13 @@ namespace Parser
 
         public static string DecimalToBinaryString(int Dec)
         {
-            int iValue = Dec;
             // Negative values come back as their 32-bit two's complement form.
-            string retVal = Convert.ToString(iValue, 2);
-            return retVal;
+            return Convert.ToString(Dec, 2);
         }
 
         public static int BinaryStringToDecimal(string Binary)
         {
-            string sBinary = Binary;
-            int iValue = Convert.ToInt32(sBinary, 2);
-            return iValue;
+            return Convert.ToInt32(Binary, 2);
         }
 
         public static string FormatDecimalToBinaryString(int Value, int sizeOfBit)
